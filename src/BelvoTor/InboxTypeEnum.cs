@@ -4,6 +4,7 @@ namespace BelvoTor {
     /// </summary>
     public enum InboxTypeEnum
     {
+        NotSetYet = 0,
         /// <summary>
         /// Keep existing numbers unchanged when adding kinds, so stored or exchanged values still
         /// map to the same kind.

@@ -14,9 +14,6 @@ using Serilog.Core;
 using System.Collections.Generic;
 using Serilog.Events;
 using ChatManagerShared;
-using ChatManagerShared.Contracts;
-using ChatManagerShared.Entities;
-using ChatManagerShared.Channels;
 using System.Reactive.Subjects;
 using System.Linq;
 using System.Net.Http;
@@ -24,10 +21,8 @@ using System.Net.WebSockets;
 using System.Reactive;
 using System.Threading.Tasks;
 using System.Net.Http.Json;
-using PriorityQueues;
 using static System.Net.Mime.MediaTypeNames;
 using System.Text.Json.Serialization;
-using Message = ChatManagerShared.Entities.Message;
 using static Microsoft.Playwright.Assertions;
 using System.Web;
 using System.Collections.Specialized;
@@ -257,6 +252,25 @@ reqImage.send();
       var target = "verifyContactRowExists";
       var contactArray = new List<JArray>();
       var contactList = new List<MetaBusinessContact>();
+      // A row is [5, "name", arg0, arg1, ...]; any other array is walked into.
+      void push(JToken token)
+      {
+        if(token is not JArray row)
+        {
+          return;
+        }
+        if(row.Count > 1 && row[0].ToString() == "5" && row[1].ToString() == target)
+        {
+          contactArray.Add(row);
+        }
+        else
+        {
+          foreach (var item in row)
+          {
+            push(item);
+          }
+        }
+      }
       push(jArray);
       if (contactArray.Count > 0)
       {
@@ -334,6 +348,25 @@ reqImage.send();
       var target = new List<String> { "insertMessage", "insertAttachment", "insertXmaAttachment","insertBlobAttachment","insertAttachmentCta","insertStickerAttachment","updateThreadSnippet" };
       MetaBusinessInbox? msgInbox = null;
       var msgList = new Dictionary<String, JArray>();
+      // Keeps the first row of each name in target; any other array is walked into.
+      void push(JToken token)
+      {
+        if(token is not JArray row)
+        {
+          return;
+        }
+        if(row.Count > 1 && row[0].ToString() == "5" && target.Contains(row[1].ToString()))
+        {
+          msgList.TryAdd(row[1].ToString(), row);
+        }
+        else
+        {
+          foreach (var item in row)
+          {
+            push(item);
+          }
+        }
+      }
       push(jArray);
       if (msgList.Count > 0)
       {
@@ -721,7 +754,7 @@ reqImage.send();
     }
 
     /// <summary>
-    /// Only waits for the given delay; the message itself is not used here.
+    /// Waits for the given delay, then sends the encoded message on the MQTT WebSocket.
     /// </summary>
     public static async Task SendBaseMessage(BaseMessage message, TimeSpan? delay = null)
     {
@@ -729,6 +762,7 @@ reqImage.send();
       {
         await Task.Delay(delay.Value);
       }
+      MqttClient.Send(PrepareBinaryMessage(message));
     }
     /// <summary>
     /// Joins the 13-digit millisecond time with a 7-digit random number and drops the first digit,

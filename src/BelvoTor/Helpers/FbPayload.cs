@@ -4,6 +4,27 @@ using Newtonsoft.Json;
 namespace BelvoTor.Helpers;
 
 /// <summary>
+/// This is a record for one message of a conversation.
+/// </summary>
+public class InsertMessage
+{
+	[FbProto(0)]
+	public string text { get; set; }
+
+	[FbProto(3)]
+	public string ThreadKey { get; set; }
+
+	[FbProto(8)]
+	public string MessageId { get; set; }
+
+	[FbProto(10)]
+	public string SenderId { get; set; }
+
+	[FbProto(23)]
+	public string ReplySourceId { get; set; }
+}
+
+/// <summary>
 /// This is a record for one file or media attachment of a message. Each property is tagged with its
 /// position in the incoming payload, and the tag number is what links a value to the property. The
 /// property name and the declaration order do not.
