@@ -92,7 +92,8 @@ namespace BelvoTor
       }
 
       // The media task carries {IMAGEID}, which is replaced inside the page once the upload
-      // returns an id. Its otid differs from the text task's, so both can share one epoch.
+      // returns an id, as {sync_groupigorfb} is there. Its otid differs from the text task's, so
+      // both can share one epoch.
       if(!string.IsNullOrEmpty(mediaUrl))
       {
         tasks.Add(new
@@ -122,12 +123,16 @@ namespace BelvoTor
         type = 3
       };
 
+      // An unknown recipient gets the batch twice, with sync group 127 and then 205. A known
+      // contact gets only one: 205 if it has no IgId (empty or "0"), otherwise 127.
+      var syncGroups = contactMetaBusinessTo == null ? new[] { "127", "205" } : string.IsNullOrEmpty(contactMetaBusinessTo.IgId) || contactMetaBusinessTo.IgId == "0" ? new[] { "205" } : new[] { "127" };
     
       try
       {
       
         // With media, the whole batch (text tasks included) is published only from the upload
-        // callback. If the upload errors or yields no id, nothing is sent, not even the text.
+        // callback, once for each sync group. If the upload errors or yields no id, nothing is
+        // sent, not even the text.
         if(!string.IsNullOrEmpty(mediaUrl))
         {
           var imageBase64 = await DownloadMediaAsBase64Async(mediaUrl);
@@ -157,9 +162,11 @@ console.log(a.payload);
             }
         }
         if(imageId!=0){
-            var payloadString = JSON.stringify({{JsonConvert.SerializeObject(msg)}});
-            payloadString = payloadString.replace("{IMAGEID}",`${imageId}`);
-            window.MqTt.$32('/ls_req',payloadString,1,null);
+            for (const syncGroup of {{JsonConvert.SerializeObject(syncGroups)}}) {
+                var payloadString = JSON.stringify({{JsonConvert.SerializeObject(msg)}});
+                payloadString = payloadString.replaceAll("{sync_groupigorfb}",syncGroup).replace("{IMAGEID}",`${imageId}`);
+                window.MqTt.$32('/ls_req',payloadString,1,null);
+            }
         }else{
             console.log(`error imageId ${imageId}`)
         }
@@ -176,29 +183,10 @@ reqImage.send();
         else
         {
           string strMsg = JsonConvert.SerializeObject(msg);
-          // An unknown recipient gets the batch twice, with sync group 127 and then 205. A known
-          // contact gets only one: 205 if it has no IgId (empty or "0"), otherwise 127.
-          if(contactMetaBusinessTo == null)
+          foreach(var syncGroup in syncGroups)
           {
-          
-            var script1 = "() => window.MqTt.$32('/ls_req',JSON.stringify(" + strMsg.Replace("{sync_groupigorfb}","127") + "),1,null);";
-            var script2 = "() => window.MqTt.$32('/ls_req',JSON.stringify(" + strMsg.Replace("{sync_groupigorfb}","205") + "),1,null);";
-            await BrowserPage.EvaluateAsync(script1);
-            await BrowserPage.EvaluateAsync(script2);
-          }
-          else
-          {
-            if(string.IsNullOrEmpty(contactMetaBusinessTo.IgId) || contactMetaBusinessTo.IgId == "0")
-            {
-              var script2 = "() => window.MqTt.$32('/ls_req',JSON.stringify(" + strMsg.Replace("{sync_groupigorfb}","205") + "),1,null);";
-              await BrowserPage.EvaluateAsync(script2);
-            }
-            else
-            {
-              var script1 = "() => window.MqTt.$32('/ls_req',JSON.stringify(" + strMsg.Replace("{sync_groupigorfb}","127") + "),1,null);";
-              await BrowserPage.EvaluateAsync(script1);
-            }
-
+            var script = "() => window.MqTt.$32('/ls_req',JSON.stringify(" + strMsg.Replace("{sync_groupigorfb}",syncGroup) + "),1,null);";
+            await BrowserPage.EvaluateAsync(script);
           }
         }
       }

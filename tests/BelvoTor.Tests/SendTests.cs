@@ -1,4 +1,3 @@
-using System.Text.RegularExpressions;
 using ChatManagerShared;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -35,9 +34,9 @@ namespace BelvoTor.Tests
             return (await standIn.Tasks(to, count * 2)).Select(JObject.Parse).Where(x => x["text"] != null).ToList();
         }
 
-        private async Task<List<string>> MediaIds(string to, int count)
+        private async Task<List<JObject>> MediaTasks(string to, int count)
         {
-            return (await standIn.Tasks(to, count)).Select(x => Regex.Match(x, "\"send_type\":3,.*\"attachment_fbids\":\\[(\\d+)\\]").Groups[1].Value).ToList();
+            return (await standIn.Tasks(to, count)).Select(JObject.Parse).Where(x => (int)x["send_type"] == 3).ToList();
         }
 
         [Fact]
@@ -72,13 +71,16 @@ namespace BelvoTor.Tests
         {
             await standIn.Put("pic.png", new byte[] { 0x89, 0x50, 0x4e, 0x47 });
             await standIn.Put("clip.mp4", new byte[] { 0, 0, 0, 0x18 });
+            Get<List<MetaBusinessContact>>("ListContact").Add(new MetaBusinessContact { Id = "1010", IgId = "1010" });
+            var pic = new UploadFile { Filename = "pic.png", OriginalName = "pic.png" };
 
-            Call("ProcessMessage", Reply("1005", "", attachment: new[] { new UploadFile { Filename = "pic.png", OriginalName = "pic.png" }, new UploadFile { Filename = "clip.mp4", OriginalName = "clip.mp4" } }));
+            Call("ProcessMessage", Reply("1005", "", attachment: new[] { pic, new UploadFile { Filename = "clip.mp4", OriginalName = "clip.mp4" } }));
+            Call("ProcessMessage", Reply("1010", "", attachment: new[] { pic }));
 
-            var ids = await MediaIds("1005", 2);
-            Assert.Equal(2, ids.Count);
-            Assert.All(ids, x => Assert.NotEqual("", x));
-            Assert.NotEqual(ids[0], ids[1]);
+            var byId = (await MediaTasks("1005", 4)).GroupBy(x => (long)x["attachment_fbids"][0]).ToList();
+            Assert.Equal(2, byId.Count);
+            Assert.All(byId, x => Assert.Equal(new[] { 127, 205 }, x.Select(t => (int)t["sync_group"]).Order()));
+            Assert.Equal(127, (int)Assert.Single(await MediaTasks("1010", 1))["sync_group"]);
             Assert.Contains(ChatM.ListPsnRbtWa, x => x.IdTo == "1005" && x.Pesan == "file");
         }
 
@@ -96,7 +98,7 @@ namespace BelvoTor.Tests
 
             Assert.Equal("Bot: Pick\n- A\n    ketik \"a\"\n- B\n    ketik \"b\"", (string)(await TextTasks("1006", 1))[0]["text"]);
             Assert.Equal("Bot: \n- T1\nS1\nu1\n\n- T2\nS2\nu2\n", (string)(await TextTasks("1007", 1))[0]["text"]);
-            Assert.NotEqual("", Assert.Single(await MediaIds("1008", 1)));
+            Assert.Equal(2, (await MediaTasks("1008", 2)).Count);
         }
 
         [Fact]
