@@ -65,14 +65,17 @@ public class MqttMessage
         Buffer.BlockCopy(remainingLength, 0, buffer, offset, remainingLength.Length);
         offset += remainingLength.Length;
 
-        // The identifier is written before the topic; with no identifier the buffer ends with two
-        // unused zero bytes.
+        // The identifier is written before the topic; with no identifier its two bytes stay zero.
         if (_messageIdentifier != null)
         {
             Dictionary<int, byte[]> result = MqttProtocolUtils.WriteUInt16BE(this._messageIdentifier.Value, buffer, offset);
             var pair = result.First();
             offset = pair.Key;
             buffer = pair.Value;
+        }
+        else
+        {
+            offset += 2;
         }
 
         // Write topic string
@@ -150,6 +153,10 @@ public class MqttMessage
             var pair2 = writeUInt16BEResult.First();
             offset = pair2.Key;
             buffer = pair2.Value;
+        }
+        else if (this._qos != 0)
+        {
+            offset += 2;
         }
 
         // Append payload

@@ -310,8 +310,9 @@ namespace BelvoTor
                                     else if (ext == "mp4")
                                     {
                                         // The display name is the original name cut at ".mp4",
-                                        // e.g. "clip.mp4" gives "clip".
-                                        await sendMessage(detail.ProcessBy.ToString(), item.Filename, data.ToId, item.Caption, "video", item.Name.Split("." + ext)[0],data.Data.Id,0,data.Data.Name);
+                                        // e.g. "clip.mp4" gives "clip"; without an original name,
+                                        // it is the file URL up to ".mp4".
+                                        await sendMessage(detail.ProcessBy.ToString(), item.Filename, data.ToId, item.Caption, "video", (item.Name == "[-|<=WhatsApp=>|-]" ? item.Filename : item.Name).Split("." + ext)[0],data.Data.Id,0,data.Data.Name);
                                     }
                                     else if (item.Name == "[-|<=WhatsApp=>|-]")
                                     {

@@ -34,8 +34,8 @@ namespace BelvoTor
   {
     /// <summary>
     /// Builds one outgoing batch (text, read receipt, optional media) and pushes it through the
-    /// page's MQTT client. Any exception is caught and only a fixed line is logged, so callers
-    /// never learn that a send failed.
+    /// page's MQTT client. Any exception is logged and thrown on, so callers learn that a send
+    /// failed.
     /// </summary>
     private static async Task HandleSendMessage(string to, string text, string replyId = "", string mediaUrl = "")
     {
@@ -192,21 +192,21 @@ reqImage.send();
       }
       catch(Exception e)
       {
-        Log.Error("Error send message");
+        Log.Error(e, "Error send message");
+        throw;
       }
     }
 
     /// <summary>
-    /// Returns the unescaped "u" query parameter, or the url itself when there is no query. A
-    /// relative url makes the Uri constructor throw. A query without "u" passes null to
-    /// UnescapeDataString, which throws.
+    /// Returns the unescaped "u" query parameter, or the url itself when there is no query or no
+    /// "u". A relative url makes the Uri constructor throw.
     /// </summary>
     private static string ExtractUrlPost(string url)
     {
       if(url == null)return null;
       Uri myUri = new Uri(url);
       NameValueCollection queryParameters = HttpUtility.ParseQueryString(myUri.Query);
-      if(queryParameters.Count==0)return url;
+      if(queryParameters.Count==0 || queryParameters.Get("u")==null)return url;
       string uValue = Uri.UnescapeDataString(queryParameters.Get("u"));
       return uValue;
 

@@ -20,5 +20,12 @@ namespace BelvoTor.Tests
             Assert.Equal(-1000, new DateTime(1969, 12, 31, 23, 59, 59, DateTimeKind.Utc).ToJavaScriptMilliseconds());
             Assert.Equal(1577836800000, new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc).ToLocalTime().ToJavaScriptMilliseconds());
         }
+
+        [Fact]
+        public void PostUrlIsTheUParameterElseTheUrlItself()
+        {
+            Assert.Equal("https://a.b/c d", Reach.Call("ExtractUrlPost", "https://l.x/l.php?u=https%3A%2F%2Fa.b%2Fc%20d&h=1"));
+            Assert.Equal("https://a.b/c?x=1", Reach.Call("ExtractUrlPost", "https://a.b/c?x=1"));
+        }
     }
 }

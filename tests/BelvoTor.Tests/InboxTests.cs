@@ -63,6 +63,7 @@ namespace BelvoTor.Tests
 
             Assert.Equal((InboxTypeEnum.Sticker, "image/webp", "https://cdn/s.webp"), (playable.Type, playable.MediaType, (string)JObject.Parse(playable.MediaUrl)["Filename"]));
             Assert.Equal((InboxTypeEnum.Sticker, "image/png", "https://cdn/p.png"), (preview.Type, preview.MediaType, (string)JObject.Parse(preview.MediaUrl)["Filename"]));
+            Assert.Equal(3, Helpers.FbMapper.MapFromList<Helpers.InsertStickerAttachment>(Row("insertStickerAttachment", 32, (0, "https://cdn/s.webp"), (8, 3)).Skip(2).ToList()).AttachmentType);
         }
 
         [Fact]

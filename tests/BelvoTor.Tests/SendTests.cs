@@ -82,6 +82,7 @@ namespace BelvoTor.Tests
             Assert.All(byId, x => Assert.Equal(new[] { 127, 205 }, x.Select(t => (int)t["sync_group"]).Order()));
             Assert.Equal(127, (int)Assert.Single(await MediaTasks("1010", 1))["sync_group"]);
             Assert.Contains(ChatM.ListPsnRbtWa, x => x.IdTo == "1005" && x.Pesan == "file");
+            await Assert.ThrowsAsync<HttpRequestException>(() => (Task)Call("HandleSendMessage", "1011", "", "", standIn.BaseUrl + "file/missing.png"));
         }
 
         [Fact]

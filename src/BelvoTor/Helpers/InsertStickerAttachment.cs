@@ -26,7 +26,7 @@ namespace BelvoTor.Helpers
         public long PlayableUrlExpirationTimestampMs { get; set; }
         [FbProto(3)]
         public string PlayableUrlMimeType { get; set; }
-        [FbProto(0)]
+        [FbProto(8)]
         public long AttachmentType { get; set; }
         [FbProto(4)]
         public string PreviewUrl { get; set; }
