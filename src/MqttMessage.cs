@@ -147,16 +147,12 @@ public class MqttMessage
         buffer = pair1.Value;
 
         // With QoS above zero but no identifier, the two reserved bytes stay zero.
-        if (this._qos != 0 && this._messageIdentifier.HasValue)
+        if (this._qos != 0)
         {
-            Dictionary<int, byte[]> writeUInt16BEResult = MqttProtocolUtils.WriteUInt16BE((int)this._messageIdentifier, buffer, offset);
+            Dictionary<int, byte[]> writeUInt16BEResult = MqttProtocolUtils.WriteUInt16BE(this._messageIdentifier ?? 0, buffer, offset);
             var pair2 = writeUInt16BEResult.First();
             offset = pair2.Key;
             buffer = pair2.Value;
-        }
-        else if (this._qos != 0)
-        {
-            offset += 2;
         }
 
         // Append payload

@@ -206,7 +206,7 @@ reqImage.send();
       if(url == null)return null;
       Uri myUri = new Uri(url);
       NameValueCollection queryParameters = HttpUtility.ParseQueryString(myUri.Query);
-      if(queryParameters.Count==0 || queryParameters.Get("u")==null)return url;
+      if(queryParameters.Get("u")==null)return url;
       string uValue = Uri.UnescapeDataString(queryParameters.Get("u"));
       return uValue;
 
