@@ -60,14 +60,14 @@ public class MqttConnectionMessage
         buffer = pair1.Value;
 
         // Client ID
-        Dictionary<int, byte[]> writeStringCliendIdResult = MqttProtocolUtils.WriteString(_clientId, MqttProtocolUtils.UTF8Length(_clientId), buffer, offset);
-        var pair2 = writeStringCliendIdResult.First();
+        Dictionary<int, byte[]> writeStringClientIdResult = MqttProtocolUtils.WriteString(_clientId, MqttProtocolUtils.UTF8Length(_clientId), buffer, offset);
+        var pair2 = writeStringClientIdResult.First();
         offset = pair2.Key;
         buffer = pair2.Value;
 
         // USERNAME
-        Dictionary<int, byte[]> writeString2Result = MqttProtocolUtils.WriteString(this._connectOptions.UserName, MqttProtocolUtils.UTF8Length(this._connectOptions.UserName), buffer, offset);
-        var pair3 = writeString2Result.First();
+        Dictionary<int, byte[]> writeStringUserNameResult = MqttProtocolUtils.WriteString(this._connectOptions.UserName, MqttProtocolUtils.UTF8Length(this._connectOptions.UserName), buffer, offset);
+        var pair3 = writeStringUserNameResult.First();
         offset = pair3.Key;
         buffer = pair3.Value;
 

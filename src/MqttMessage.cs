@@ -122,8 +122,8 @@ public class MqttMessage
         int topicStrLen = MqttProtocolUtils.UTF8Length(this._topic);
         int variableLength = topicStrLen + 2;
         // Two bytes are reserved for the packet identifier whenever QoS is above zero.
-        int payloadLength = this._qos == 0 ? 0 : 2;
-        variableLength += payloadLength;
+        int identifierLength = this._qos == 0 ? 0 : 2;
+        variableLength += identifierLength;
         byte[] payloadMessage = this._payload.Byte();
         variableLength += payloadMessage.Length;
 

@@ -11,7 +11,7 @@ public class MqttProtocolUtils
     }
 
     /// <summary>
-    /// Counts UTF-8 bytes without encoding, matching WriteStringAndUInt16BE: a valid surrogate pair
+    /// Counts UTF-8 bytes without encoding, matching WriteUTF8String: a valid surrogate pair
     /// is 4 bytes, a lone high surrogate 3. Example: "aé€" gives 1+2+3 = 6.
     /// </summary>
     public static int UTF8Length(string str)
@@ -115,7 +115,7 @@ public class MqttProtocolUtils
     /// Writes the UTF-8 bytes of str only, no length prefix, advancing index. The caller must size
     /// the buffer using UTF8Length.
     /// </summary>
-    public static byte[] WriteStringAndUInt16BE(string str, byte[] buffer, ref int index)
+    public static byte[] WriteUTF8String(string str, byte[] buffer, ref int index)
     {
         if (buffer == null)
             throw new ArgumentNullException(nameof(buffer));
@@ -187,7 +187,7 @@ public class MqttProtocolUtils
         var pair = result.First();
         index = pair.Key;
         buffer = pair.Value;
-        buffer = WriteStringAndUInt16BE(str, buffer, ref index);
+        buffer = WriteUTF8String(str, buffer, ref index);
 
         return new Dictionary<int, byte[]>
         {

@@ -135,12 +135,12 @@ namespace BelvoTor
                                         if (baseData.payload.audioUrl != null)
                                         {
                                             string AudioUrl = baseData.payload.audioUrl.ToString();
-                                            var GetFileName = AudioUrl.Split('.');
+                                            var GetFileExt = AudioUrl.Split('.');
                                             // The type argument is whatever follows the last dot
                                             // of the URL, e.g. ".../voice.ogg" gives "ogg". A URL
                                             // without a dot yields the whole URL.
-                                            var FileName = GetFileName[GetFileName.Length - 1];
-                                            await sendMessage(detail.ProcessBy.ToString(), baseData.payload.audioUrl.ToString(), data.ToId, "", FileName, campaignId: data.Data.Id);
+                                            var FileExt = GetFileExt[GetFileExt.Length - 1];
+                                            await sendMessage(detail.ProcessBy.ToString(), baseData.payload.audioUrl.ToString(), data.ToId, "", FileExt, campaignId: data.Data.Id);
                                         }
                                         break;
                                     case "video":
@@ -198,9 +198,9 @@ namespace BelvoTor
                                             WhatsAppflow = "";
                                             foreach (var item in baseData.payload.options)
                                             {
-                                                var item2 = "- " + item.label.ToString() + "\n";
-                                                var item3 = $"    ketik \"{item.value.ToString()}\"";
-                                                flow = item2 + item3;
+                                                var labelLine = "- " + item.label.ToString() + "\n";
+                                                var valueLine = $"    ketik \"{item.value.ToString()}\"";
+                                                flow = labelLine + valueLine;
                                                 // Options are joined by single newlines. Each one is
                                                 // "- label" plus an indented line telling the user
                                                 // to type the value. An empty list sends nothing.
@@ -219,9 +219,9 @@ namespace BelvoTor
                                             WhatsAppflowDropdown = "";
                                             foreach (var item in baseData.payload.options)
                                             {
-                                                var item2 = "- " + item.label.ToString() + "\n";
-                                                var item3 = $"    ketik \"{item.value.ToString()}\"";
-                                                flowDropdown = item2 + item3;
+                                                var labelLine = "- " + item.label.ToString() + "\n";
+                                                var valueLine = $"    ketik \"{item.value.ToString()}\"";
+                                                flowDropdown = labelLine + valueLine;
                                                 WhatsAppflowDropdown += WhatsAppflowDropdown == "" ? flowDropdown : "\n" + flowDropdown;
                                             }
                                             if (WhatsAppflowDropdown != "")
@@ -299,10 +299,10 @@ namespace BelvoTor
                                 // The extension is the text after the last dot of the full URL,
                                 // e.g. ".../file/a.b.jpg" gives "jpg". The comparisons are
                                 // case-sensitive, so "JPG" goes to the generic file branch.
-                                var FileName = item.Filename.Split('.');
-                                if (FileName.Length > 0)
+                                var FileNameParts = item.Filename.Split('.');
+                                if (FileNameParts.Length > 0)
                                 {
-                                    var ext = FileName[FileName.Length - 1];
+                                    var ext = FileNameParts[FileNameParts.Length - 1];
                                     if (ext == "png" || ext == "jpg" || ext == "jpeg")
                                     {
                                         await sendMessage(detail.ProcessBy.ToString(), item.Filename, data.ToId, item.Caption, "image",null,data.Data.Id,0,data.Data.Name);

@@ -218,9 +218,9 @@ reqImage.send();
     /// </summary>
     private static string GetValueJObject(JObject jObject,string key)
     {
-      if (jObject.TryGetValue(key, out JToken repliedMessageReferenceToken))
+      if (jObject.TryGetValue(key, out JToken token))
       {
-        var hasil  = repliedMessageReferenceToken.ToString();
+        var hasil  = token.ToString();
         return hasil;
       }
       else
@@ -399,7 +399,7 @@ reqImage.send();
             case "insertBlobAttachment":
               var itemMsgBlob = itemMsg.Skip(2).ToList();
               var insertBlobAttachment = FbMapper.MapFromList<InsertBlobAttachment>(itemMsgBlob);
-              var ImgContactBlob = new Dictionary<string, object>();
+              var blobMedia = new Dictionary<string, object>();
               if (insertBlobAttachment.Filename != null)
               {
                 var fileName = insertBlobAttachment.Filename;
@@ -417,13 +417,13 @@ reqImage.send();
                 {
                   msgInbox.Type = InboxTypeEnum.Video;
                 }
-                ImgContactBlob.Add("OriginalName", fileName);
+                blobMedia.Add("OriginalName", fileName);
                 msgInbox.MediaName = fileName;
               }
 
               if (insertBlobAttachment.PlayableUrl != null)
               {
-                ImgContactBlob.Add("Filename", insertBlobAttachment.PlayableUrl);
+                blobMedia.Add("Filename", insertBlobAttachment.PlayableUrl);
               }
 
               if (insertBlobAttachment.PlayableUrlMimeType != null)
@@ -432,8 +432,8 @@ reqImage.send();
               }
               // Size is not known here, so a fixed "0 KB" is sent. MediaUrl carries a JSON object,
               // not a URL.
-              ImgContactBlob.Add("FileSize", "0 KB");
-              msgInbox.MediaUrl = JsonConvert.SerializeObject(ImgContactBlob);
+              blobMedia.Add("FileSize", "0 KB");
+              msgInbox.MediaUrl = JsonConvert.SerializeObject(blobMedia);
               break;
             case "insertAttachment":
               var url = "";
@@ -480,17 +480,17 @@ reqImage.send();
              
               if (insertXmaAttachment.PlayableUrl != null)
               {
-                var stickPoint4 = new Dictionary<string, object>();
+                var xmaMedia = new Dictionary<string, object>();
 
                 msgInbox.Type = InboxTypeEnum.Sticker;
-                stickPoint4.Add("Filename", insertXmaAttachment.PlayableUrl);
+                xmaMedia.Add("Filename", insertXmaAttachment.PlayableUrl);
                 if (insertXmaAttachment.PlayableUrlMimeType != null)
                 {
                   msgInbox.MediaType = insertXmaAttachment.PlayableUrlMimeType;
                 }
-                stickPoint4.Add("OriginalName", "");
-                stickPoint4.Add("FileSize", "0 KB");
-                msgInbox.MediaUrl = JsonConvert.SerializeObject(stickPoint4);
+                xmaMedia.Add("OriginalName", "");
+                xmaMedia.Add("FileSize", "0 KB");
+                msgInbox.MediaUrl = JsonConvert.SerializeObject(xmaMedia);
               }
 
 
@@ -559,31 +559,31 @@ reqImage.send();
              
               if (insertStickerAttachment.PlayableUrl != null)
               {
-                var stickPoint = new Dictionary<string, object>();
+                var stickerMedia = new Dictionary<string, object>();
 
                 msgInbox.Type = InboxTypeEnum.Sticker;
-                stickPoint.Add("Filename", insertStickerAttachment.PlayableUrl);
+                stickerMedia.Add("Filename", insertStickerAttachment.PlayableUrl);
                 if (insertStickerAttachment.PlayableUrlMimeType != null)
                 {
                   msgInbox.MediaType = insertStickerAttachment.PlayableUrlMimeType;
                 }
-                stickPoint.Add("OriginalName", "");
-                stickPoint.Add("FileSize", "0 KB");
-                msgInbox.MediaUrl = JsonConvert.SerializeObject(stickPoint);
+                stickerMedia.Add("OriginalName", "");
+                stickerMedia.Add("FileSize", "0 KB");
+                msgInbox.MediaUrl = JsonConvert.SerializeObject(stickerMedia);
               }
               else if (insertStickerAttachment.PreviewUrl != null)
               {
-                var stickPoint2 = new Dictionary<string, object>();
+                var previewMedia = new Dictionary<string, object>();
                 msgInbox.Type = InboxTypeEnum.Sticker;
-                stickPoint2.Add("Filename", insertStickerAttachment.PreviewUrl);
+                previewMedia.Add("Filename", insertStickerAttachment.PreviewUrl);
                 if (insertStickerAttachment.PreviewUrlMimeType != null)
                 {
                   msgInbox.MediaType = insertStickerAttachment.PreviewUrlMimeType;
                 }
 
-                stickPoint2.Add("OriginalName", "");
-                stickPoint2.Add("FileSize", "0 KB");
-                msgInbox.MediaUrl = JsonConvert.SerializeObject(stickPoint2);
+                previewMedia.Add("OriginalName", "");
+                previewMedia.Add("FileSize", "0 KB");
+                msgInbox.MediaUrl = JsonConvert.SerializeObject(previewMedia);
               }
 
 
