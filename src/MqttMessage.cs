@@ -19,11 +19,11 @@ public class MqttMessage
     private int _qos;
     private bool _retained;
     private string _topic;
-    private BelvoTor.Payload _payload;
+    private Payload _payload;
     private int? _messageIdentifier;
 
     public MqttMessage(
-        BelvoTor.BaseMessage baseMsg
+        BaseMessage baseMsg
         )
     {
 

@@ -125,7 +125,7 @@ public class MqttProtocolUtils
 
         for (int i = 0; i < str.Length; i++)
         {
-            int charCode = (int)str[i];
+            int charCode = str[i];
 
             // Write 1, 2, 3 or 4 bytes
             if (charCode < 0x80)
@@ -141,7 +141,7 @@ public class MqttProtocolUtils
             {
                 if (i + 1 < str.Length)
                 {
-                    int nextCharCode = (int)str[i + 1];
+                    int nextCharCode = str[i + 1];
                     if (nextCharCode >= 0xdc00 && nextCharCode <= 0xdfff)
                     {
                         // This is a surrogate pair, combine both halves into one code point.

@@ -11,7 +11,7 @@ namespace BelvoTor
         /// Because this method is async void, no caller can observe its exceptions, so the catch
         /// below is the only place failures surface, and only as a log line.
         /// </summary>
-        static async void ProcessMessage(ChatManagerShared.RabbitMsg msg)
+        static async void ProcessMessage(RabbitMsg msg)
         {
             var step = 0;
             List<string> BodyMessage;
@@ -22,12 +22,9 @@ namespace BelvoTor
             try
             {
                 step = 1;
-                var dataforto = new List<RabbitMsg>();
                 step = 2;
-                var DataQ = msg;
-                var data = DataQ;
+                var data = msg;
                 var detail = data.Detail;
-                var contact = data.Contact;
                 step = 3;
                 #region Ketentuan
                 // Kalau Source nya Campaign
@@ -50,12 +47,12 @@ namespace BelvoTor
                     // Attachment holds a JSON array of uploads. Each stored name is made absolute
                     // by prefixing the configured base URL and "file/". A JSON "null" makes the
                     // loop throw, which is logged as step 7.
-                    var UpFile = Newtonsoft.Json.JsonConvert.DeserializeObject<ChatManagerShared.UploadFile[]>(data.Data.Attachment);
+                    var UpFile = Newtonsoft.Json.JsonConvert.DeserializeObject<UploadFile[]>(data.Data.Attachment);
                     foreach (var item in UpFile)
                     {
                         files.Add(new ObsalinFile()
                         {
-                            Filename = ChatManagerShared.ChatM.Cfg.BaseUrl + "file/" + item.Filename,
+                            Filename = ChatM.Cfg.BaseUrl + "file/" + item.Filename,
                             Caption = "",
                             Name = item.OriginalName is not null && item.OriginalName != "" ? item.OriginalName : "[-|<=WhatsApp=>|-]",
                         });
@@ -83,14 +80,14 @@ namespace BelvoTor
                         else
                         {
                             Outbox.AddMessage(Contacts, BodyMessage, files, false, data.Data.Id, detail.Id, detail.ProcessBy);
-                            ChatM.ListPsnRbtWa.Add(new ChatManagerShared.ListRabbit()
+                            ChatM.ListPsnRbtWa.Add(new ListRabbit()
                             {
                                 IdTo = data.ToId,
                                 IdFrom = data.Detail.ProcessBy.ToString(),
                                 IdAgent = data.Detail.Note == null ? "0" : data.Detail.Note,
                                 IdPesan = data.Data.Id,
                                 Pesan = detail.Body,
-                                dariCRM = data.Source == "OutboxCRM" ? true : false,
+                                dariCRM = data.Source == "OutboxCRM",
                                 ExtraJson = detail.ExtraJson
                             });
                             // After the body entry, one entry per attachment name is recorded
@@ -100,14 +97,14 @@ namespace BelvoTor
 
                                 foreach (var item in FileNames)
                                 {
-                                    ChatM.ListPsnRbtWa.Add(new ChatManagerShared.ListRabbit()
+                                    ChatM.ListPsnRbtWa.Add(new ListRabbit()
                                     {
                                         IdTo = data.ToId,
                                         IdFrom = data.Detail.ProcessBy.ToString(),
                                         IdAgent = data.Detail.Note == null ? "0" : data.Detail.Note,
                                         IdPesan = data.Data.Id,
                                         Pesan = item,
-                                        dariCRM = data.Source == "OutboxCRM" ? true : false,
+                                        dariCRM = data.Source == "OutboxCRM",
                                         ExtraJson = detail.ExtraJson,
                                     });
                                 }
@@ -235,7 +232,7 @@ namespace BelvoTor
                                         }
                                         break;
                                     default:
-                                        Serilog.Log.Warning("ProcessMessage -> BotpressCloud -> " + baseData.type + " not found in case");
+                                        Log.Warning("ProcessMessage -> BotpressCloud -> " + baseData.type + " not found in case");
                                         break;
                                 }
                             }
@@ -258,14 +255,14 @@ namespace BelvoTor
                         // An empty body skips both the text log entry and the text send.
                         // Attachments still go out below.
                         if (detail.Body != "")
-                            ChatM.ListPsnRbtWa.Add(new ChatManagerShared.ListRabbit()
+                            ChatM.ListPsnRbtWa.Add(new ListRabbit()
                             {
                                 IdTo = data.ToId,
                                 IdFrom = data.Detail.ProcessBy.ToString(),
                                 IdAgent = data.Detail.Note == null ? "0" : locationUrl != "" ? data.Detail.Note + "[-{=||=}-]" : data.Detail.Note,
                                 IdPesan = data.Data.Id,
                                 Pesan = detail.Body == "" ? FileNames.FirstOrDefault() : locationUrl != "" ? locationUrl : detail.Body,
-                                dariCRM = data.Source == "OutboxCRM" ? true : false,
+                                dariCRM = data.Source == "OutboxCRM",
                                 ExtraJson = detail.ExtraJson,
                             });
                         if (FileNames.Count > 0)
@@ -282,14 +279,14 @@ namespace BelvoTor
                         {
                             // One "file" entry is recorded for the whole batch, however many
                             // attachments follow.
-                            ChatM.ListPsnRbtWa.Add(new ChatManagerShared.ListRabbit()
+                            ChatM.ListPsnRbtWa.Add(new ListRabbit()
                             {
                                 IdTo = data.ToId,
                                 IdFrom = data.Detail.ProcessBy.ToString(),
                                 IdAgent = data.Detail.Note == null ? "0" : data.Detail.Note,
                                 IdPesan = data.Data.Id,
                                 Pesan = "file",
-                                dariCRM = data.Source == "OutboxCRM" ? true : false,
+                                dariCRM = data.Source == "OutboxCRM",
                                 ExtraJson = detail.ExtraJson,
                             });
                             // send attachment only (image/video/file)
@@ -337,7 +334,7 @@ namespace BelvoTor
                 // The step value shows how far processing got: 7 means the attachment JSON failed,
                 // 8 means a failure inside the source switch before any file loop, and 13 means a
                 // failure while sending attachments.
-                Serilog.Log.Error($"ProcessMessage step {step}: {ex.Message}");
+                Log.Error($"ProcessMessage step {step}: {ex.Message}");
             }
 
         }

@@ -76,7 +76,7 @@ namespace BelvoTor
         {
           failure_count = failureCount,
           label = "46",
-          payload = "{\"thread_id\":" + to + ",\"otid\":\""+(epochId-283072512).ToString()+"\",\"source\":4456448,\"send_type\":1,\"sync_group\":{sync_groupigorfb},\"mark_thread_read\":1,\"text\":" + JsonConvert.ToString(text) + replyPayload+",\"initiating_source\":1,\"skip_url_preview_gen\":1,\"text_has_links\":"+(0)+",\"multitab_env\":0}",
+          payload = "{\"thread_id\":" + to + ",\"otid\":\""+(epochId-283072512)+"\",\"source\":4456448,\"send_type\":1,\"sync_group\":{sync_groupigorfb},\"mark_thread_read\":1,\"text\":" + JsonConvert.ToString(text) + replyPayload+",\"initiating_source\":1,\"skip_url_preview_gen\":1,\"text_has_links\":0,\"multitab_env\":0}",
           queue_name = to,
           task_id = TaskId
         });
@@ -115,7 +115,7 @@ namespace BelvoTor
         version_id = MetaBusinessVersionId
       };
 
-      dynamic msg = new
+      var msg = new
       {
         app_id = "<APP_ID>",
         payload = JsonConvert.SerializeObject(msgPayload),
@@ -220,8 +220,7 @@ reqImage.send();
     {
       if (jObject.TryGetValue(key, out JToken token))
       {
-        var hasil  = token.ToString();
-        return hasil;
+        return token.ToString();
       }
       else
       {
@@ -659,7 +658,7 @@ reqImage.send();
               if (updateThreadSnippet.Snippet != null)
               {
                 msgInbox.Type = InboxTypeEnum.Text;
-                msgInbox.Text = updateThreadSnippet.Snippet.ToString();
+                msgInbox.Text = updateThreadSnippet.Snippet;
                 return msgInbox;
               }
             }
@@ -705,8 +704,7 @@ reqImage.send();
         string base64 = Convert.ToBase64String(fileBytes);
         fileName = fileName+"."+HeyRed.Mime.MimeTypesMap.GetExtension(mimeType);
         
-        string hasil = await new ApiHelper().Base64ToMyObsalinFileAsync("Inbox/UploadFile/ConvertBase64ToFile", mimeType, base64, fileName, true);
-        return hasil;
+        return await new ApiHelper().Base64ToMyObsalinFileAsync("Inbox/UploadFile/ConvertBase64ToFile", mimeType, base64, fileName, true);
       }
     }
 
@@ -791,45 +789,31 @@ reqImage.send();
     /// </summary>
     private static byte[] PrepareBinaryMessage(BaseMessage msg)
     {
-      try
-      {
-
+      var mqttMessage = new MqttMessage(msg);
       
-        var mqttMessage = new MqttMessage(msg);
-        
-        if (msg.MessageType == MessageType.Ping)
-        {
-          return mqttMessage.EncodePing();
-        }
-        else if (msg.Topic == "/ls_foreground_state" || msg.Topic == "/pubsub")
-        {
-          return mqttMessage.EncodeForeground();
-        }
-        else if (msg.Topic == "/ls_app_settings" || msg.Topic == "/ls_req" || msg.Topic == "/ls_resp")
-        {
-          return mqttMessage.Encode();
-        }
-        else if (msg.Topic == "mqttwsclient")
-        {
-          ConnectOptions connectOptions = new ConnectOptions(msg.Payload.String());
-
-          var conn = new MqttConnectionMessage(MessageType.Connect, "mqttwsclient", connectOptions);
-
-          var payloadBinary = conn.Encode();
-
-          var payloadConvert = BinaryToBase64(payloadBinary);
-          return payloadBinary;
-        }
-
-
-        return null;
-      }
-      catch(Exception e)
+      if (msg.MessageType == MessageType.Ping)
       {
-        var pesan = e.Message;
-        throw;
+        return mqttMessage.EncodePing();
       }
-      
+      else if (msg.Topic == "/ls_foreground_state" || msg.Topic == "/pubsub")
+      {
+        return mqttMessage.EncodeForeground();
+      }
+      else if (msg.Topic == "/ls_app_settings" || msg.Topic == "/ls_req" || msg.Topic == "/ls_resp")
+      {
+        return mqttMessage.Encode();
+      }
+      else if (msg.Topic == "mqttwsclient")
+      {
+        ConnectOptions connectOptions = new ConnectOptions(msg.Payload.String());
+
+        var conn = new MqttConnectionMessage(MessageType.Connect, "mqttwsclient", connectOptions);
+
+        return conn.Encode();
+      }
+
+
+      return null;
     }
   }
 }
