@@ -46,9 +46,9 @@ public class MqttMessage
         // Length computation
         int topicStrLen = MqttProtocolUtils.UTF8Length(this._topic);
         // Sized for a 2-byte identifier, a 2-byte topic length and the topic, plus one QoS byte
-        // for type 8.
+        // for a SUBSCRIBE.
         int variableLength = 2 + topicStrLen + 2;
-        if (this._messageType == 8) //AFker with variable header
+        if (this._messageType == MessageType.Subscribe)
         {
             variableLength++;
         }
@@ -84,7 +84,7 @@ public class MqttMessage
         offset = pair1.Key;
         buffer = pair1.Value;
 
-        if (this._messageType == 8) //AFker with variable header
+        if (this._messageType == MessageType.Subscribe)
         {
             buffer[offset++] = (byte)this._qos;
         }

@@ -96,7 +96,7 @@ public class MqttMessageDecoder
                 message = new ConnAckMessage(messageType, sessionPresent, returnCode);
                 break;
 
-            case 3: //PUBLISH
+            case MessageType.Publish:
                 EnsureAvailable(offset, 2, messageEnd);
                 int topicStrLen = MqttProtocolUtils.ReadUInt16BE(buffer, offset);
                 offset += 2;
@@ -124,7 +124,7 @@ public class MqttMessageDecoder
                 message = new PublishMessage(messageType, topic, payloadMessage, qos, messageIdentifier, null, null);
                 break;
 
-            case 0x0C: //PINGREQ
+            case MessageType.Ping: //PINGREQ
                 message = new PingReqMessage(messageType);
                 break;
 
